@@ -109,10 +109,7 @@ namespace Ixtarex.Collections
 		
 		public void Insert(int index, T item)
 		{
-			// Changing is skipped when inserting at the end, so an append through Insert raises
-			// Changed without a preceding Changing.
-			if (index < list.Count)
-				OnChanging();
+			OnChanging();
 									
 			OnBeforeItemAdded(item, index);
 			list.Insert(index, item);
@@ -184,9 +181,7 @@ namespace Ixtarex.Collections
 
         public bool Remove(T item)
 		{
-			// When no whole-list handler is attached, Changing/Changed are no-ops, so the
-			// containment check is skipped and true is returned even if the item was absent.
-			if (!raiseChange || list.Contains(item))
+			if (list.Contains(item))
 			{
 				OnChanging();
 				RemoveItem(item);
@@ -222,10 +217,9 @@ namespace Ixtarex.Collections
 		
 		bool AddItem(T item)
 		{
-			// The before-notification gets Count - 1, the index of the current last item, not the
-			// slot the item will take; for an empty list that is -1. The after-notification gets
-			// the real new index.
-			OnBeforeItemAdded(item, list.Count - 1);
+			// The before-notification gets the slot the item will take, as the after-notification
+			// does.
+			OnBeforeItemAdded(item, list.Count);
 			list.Add(item);
 			OnItemAdded(item, list.Count - 1);
 			return true;

@@ -26,15 +26,15 @@ namespace Ixtarex.Collections
         public OrderedSet(IEnumerable<T> items, IComparer<T> comparer = null) : this(items, new TrackingComparer<T>(comparer)) { }
 
         /// <summary>
-        /// Items is enumerated twice, once per collection. ToDictionary throws on duplicate or null
-        /// items.
+        /// The list starts in the sorted set's order, with duplicates folded. ToDictionary throws on
+        /// null items.
         /// </summary>
         public OrderedSet(IEnumerable<T> items, ITrackingComparer<T> comparer = null) {
             this.comparer = comparer;
             nextNodes = new LinkedList<LinkedListNode<T>>();
             previousNodes = new LinkedList<LinkedListNode<T>>();
             components = new SortedSet<T>(items, comparer);
-            list = new LinkedList<T>(items);
+            list = new LinkedList<T>(components);
             componentNodes = OrderedSet<T>.EnumerateLinkedListNodes(list).ToDictionary(n => n.Value);
         }
 

@@ -4,8 +4,9 @@ namespace Ixtarex.Util {
     public class PortableExecutable {
         private const uint MagicDos = 0x5A4D;
         private const int NewHeaderOffsetOffset = 60;
-        private const int ComDataOffset32 = 520;
-        private const int ComDataOffset64 = 548;
+        // Offsets of the CLR runtime header RVA (data directory entry 14) in the optional header.
+        private const int ComDataOffset32 = 208;
+        private const int ComDataOffset64 = 224;
         private const uint NtSignature = 17744;
 
         private const uint OptionMagic32 = 0x010B;
@@ -51,31 +52,27 @@ namespace Ixtarex.Util {
             }
 
             // Machine type
-            this.MachineType = (PortableExecutableMachineType)reader.ReadInt16();
+            this.MachineType = (PortableExecutableMachineType)reader.ReadUInt16();
 
             // Skip till option header magic
             reader.ReadBytes(18);
 
             var optionMagic = reader.ReadUInt16();
-            // After the 2-byte magic, 516 + 2 reserved gives 520, matching ComDataOffset32. For
-            // the other magic, 544 + 2 gives 548, matching ComDataOffset64.
+            // The 2-byte magic is the start of the optional header.
             if (optionMagic == OptionMagic32) {
                 // Strictly speaking, we should read a COM data header but we already know where it is...
-                reader.ReadBytes(516);
+                reader.ReadBytes(ComDataOffset32 - 2);
             }
             else if (optionMagic == OptionMagic64) {
                 // Strictly speaking, we should read a COM data header but we already know where it is...
-                reader.ReadBytes(544);
+                reader.ReadBytes(ComDataOffset64 - 2);
             }
             else {
                 return false;
             }
 
-            // Skip reserved bits
-            reader.ReadUInt16();
-
             // Read if there are headers for .NET
-            var comDataRva = reader.ReadUInt16();
+            var comDataRva = reader.ReadUInt32();
             this.Managed = comDataRva > 0;
 
             return true;

@@ -191,7 +191,7 @@ namespace Ixtarex.Util
 		/// Gets the value of the referenced property.
 		/// </summary>
 		/// <returns>The value of the property.</returns>
-		object GetValue()
+		public object GetValue()
 		{
 			if (!IsResolved)
 				throw new InvalidOperationException("Property reference not resolved");

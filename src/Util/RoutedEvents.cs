@@ -118,7 +118,4 @@ namespace Ixtarex.Util
         Tunnel,
         Direct
     }
-
-    public delegate void RoutedEventHandler<in T>(IRoutedEventNode sender, T e) where T : RoutedEventArgs;
-
 }

@@ -15,6 +15,7 @@ namespace Ixtarex.Util
 
         private bool outputConsole;
         private bool saveOutput;
+        private readonly object outputLock = new object();
 
         public RunProcess(string command)
         {
@@ -64,7 +65,8 @@ namespace Ixtarex.Util
             this.outputConsole = outputConsole;
             this.saveOutput = saveOutput;
 
-            using (Process process = Process.Start(info))
+            // Kept in the field, so a non-blocking run goes on until it ends or is killed.
+            process = Process.Start(info);
             {
                 if(process != null)
                 try
@@ -151,13 +153,14 @@ namespace Ixtarex.Util
 
             if(saveOutput)
             {
-                Output += data + "\n";
+                // Output and error arrive on two reader threads.
+                lock (outputLock)
+                    Output += data + "\n";
             }
 
             if (outputConsole)
             {
-                // Writes without a newline, so console lines run together.
-                Console.Write(data);
+                Console.WriteLine(data);
             }
 
             var handler = OutputDataReceived;
