@@ -335,14 +335,15 @@ namespace Ixtarex.Collections
 			{
 				index = -1;			
 				this.list = list;			
-				list.ItemAdded += ListItemAdded;
+				list.BeforeItemAdded += ListItemAdded;
 				list.ItemRemoved += ListItemRemoved;
 			}
 			
 			void ListItemAdded(IndexedListItemArgs<T> e)
 			{
 				// An insertion at or before the current position would make the next MoveNext skip
-				// or repeat an item, so it is rejected; insertions after the position are allowed.
+				// or repeat an item, so it is rejected before the list changes; insertions after the
+				// position are allowed.
 				if (e.Index <= index)
 					throw new InvalidOperationException("Item added to list before an active enumerator position.");
 			}
@@ -362,7 +363,7 @@ namespace Ixtarex.Collections
 
 			public void Dispose()
 			{
-				list.ItemAdded -= ListItemAdded;
+				list.BeforeItemAdded -= ListItemAdded;
 				list.ItemRemoved -= ListItemRemoved;
 			}
 

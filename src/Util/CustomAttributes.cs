@@ -106,11 +106,12 @@ namespace Ixtarex.Util
 			var propertyType = property.MemberType == System.Reflection.MemberTypes.Field ? ((System.Reflection.FieldInfo)property).FieldType : ((System.Reflection.PropertyInfo)property).PropertyType;
 			var attribute = property.GetCustomAttributes(typeof(AllowNullAttribute), true).Cast<AllowNullAttribute>().FirstOrDefault();
 			
-			// A member whose type is not a class, such as a struct or enum, never allows null,
-			// even with AllowNull.
-			if (!propertyType.IsClass)
+			// A member whose type is a non-nullable value type, such as a struct or enum, never
+			// allows null, even with AllowNull.
+			if (propertyType.IsValueType && Nullable.GetUnderlyingType(propertyType) == null)
 				return false;
-			// Without the attribute, null is allowed by default for class types.
+			// Without the attribute, null is allowed by default for classes, interfaces and
+			// Nullable types.
 			return attribute == null || attribute.Allow;
 		}
 		

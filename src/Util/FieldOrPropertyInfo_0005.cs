@@ -256,9 +256,8 @@ namespace Ixtarex.Util
 		{
 			get
 			{
-				// Readonly fields count as not settable, but const fields are not init-only and
-				// still report true.
-				return !Field.IsInitOnly;
+				// Readonly and const fields count as not settable.
+				return !Field.IsInitOnly && !Field.IsLiteral;
 			}
 		}
 		
@@ -624,14 +623,16 @@ namespace Ixtarex.Util
 			{
 				var instanceExp = Expression.Parameter(typeof(object), "instance");
 				// The instance is cast to the declaring type, so passing an object of the wrong
-				// type throws InvalidCastException.
-				var instanceCast = Expression.Convert(instanceExp, Field.DeclaringType);
+				// type throws InvalidCastException. A boxed struct is unboxed in place, so a set
+				// reaches the caller's box.
+				var instanceCast = Field.DeclaringType.IsValueType ? Expression.Unbox(instanceExp, Field.DeclaringType) : Expression.Convert(instanceExp, Field.DeclaringType);
 				
 				var valueExp = Expression.Parameter(typeof(object), "value");
 				// Convert to a value-type field unboxes, so passing null throws.
 				var valueCast = Expression.Convert(valueExp, Field.FieldType);
 				
-				var field = Expression.Field(instanceCast, Field);
+				// A static field takes no instance.
+				var field = Expression.Field(IsStatic ? null : instanceCast, Field);
 				
 				// Expression.Assign rejects readonly fields, which is why the setter is built only
 				// when the field is settable.
@@ -687,14 +688,14 @@ namespace Ixtarex.Util
 			if(!compiled)
 			{
 				var instanceExp = Expression.Parameter(typeof(object), "instance");
-				// For static properties the cast instance is still built from the argument;
-				// callers pass the target object here.
-				var instanceCast = Expression.Convert(instanceExp, Property.DeclaringType);
+				// A boxed struct is unboxed in place, so a set reaches the caller's box.
+				var instanceCast = Property.DeclaringType.IsValueType ? Expression.Unbox(instanceExp, Property.DeclaringType) : Expression.Convert(instanceExp, Property.DeclaringType);
 				
 				var valueExp = Expression.Parameter(typeof(object), "value");
 				var valueCast = Expression.Convert(valueExp, Property.PropertyType);
 				
-				var property = Expression.Property(instanceCast, Property);
+				// A static property takes no instance.
+				var property = Expression.Property(IsStatic ? null : instanceCast, Property);
 				
 				// A private setter still counts as Settable, and the compiled delegate can call
 				// it.

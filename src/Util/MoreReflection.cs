@@ -110,8 +110,10 @@ namespace Ixtarex.Util
 		/// <returns>true if the interface is implemented on the given type.</returns>
 		public static bool ImplementsInterface(this Type type, string interfaceName)
 		{
-			// Type.GetType returns null for a name it cannot resolve.
-			return type.ImplementsInterface(Type.GetType(interfaceName));
+			// Type.GetType returns null for a name it cannot resolve; such a type is not
+			// implemented.
+			var interfaceType = Type.GetType(interfaceName);
+			return interfaceType != null && type.ImplementsInterface(interfaceType);
 		}
 		
 		/// <summary>
@@ -133,11 +135,14 @@ namespace Ixtarex.Util
 		{
 			// Non-public members are included, so private fields can match as well.
 			var property = GetFieldOrProperty(type, propertyName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+			// An override is declared on the type itself; its first declaration is where the
+			// accessor's base definition is declared.
+			var declaringType = property == null ? null : property.IsProperty ? ((PropertyInfo)property.MemberInfo).GetAccessors(true)[0].GetBaseDefinition().DeclaringType : property.DeclaringType;
 			// When the member found is declared on a base type, the lookup runs again on that
 			// declaring type.
-			if(property != null && property.DeclaringType != type)
+			if(property != null && declaringType != type)
 			{
-				property = GetFieldOrProperty(property.DeclaringType, propertyName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				property = GetFieldOrProperty(declaringType, propertyName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 			}
 			return property;
 		}

@@ -279,8 +279,8 @@ namespace Ixtarex.Util
 		}
 		
 		public bool CanWrite {
-			// A readonly field counts as not writable.
-			get { return (FieldInfo != null && !FieldInfo.IsInitOnly) || (PropertyInfo != null && PropertyInfo.CanWrite); }
+			// A readonly or const field counts as not writable.
+			get { return (FieldInfo != null && !FieldInfo.IsInitOnly && !FieldInfo.IsLiteral) || (PropertyInfo != null && PropertyInfo.CanWrite); }
 		}
 		
 		public bool CanPublicRead {
@@ -290,7 +290,7 @@ namespace Ixtarex.Util
 		}
 		
 		public bool CanPublicWrite {
-			get { return (FieldInfo != null && FieldInfo.IsPublic && !FieldInfo.IsInitOnly) || (PropertyInfo != null && PropertyInfo.CanWrite && PropertyInfo.GetSetMethod() != null); }
+			get { return (FieldInfo != null && FieldInfo.IsPublic && !FieldInfo.IsInitOnly && !FieldInfo.IsLiteral) || (PropertyInfo != null && PropertyInfo.CanWrite && PropertyInfo.GetSetMethod() != null); }
 		}
 		
 		public bool IsField { get { return FieldInfo != null; } }

@@ -74,9 +74,9 @@ namespace Ixtarex.Util
             Collections.LinkedHashSet<Delegate> handlers;
             if (routedEvents.TryGetValue(routedEvent, out handlers))
             {
-                // Returns the live set, so adding or removing during enumeration affects the
-                // caller's loop.
-                return handlers;
+                // Returns a copy, so a handler may add or remove handlers while the event is
+                // raised; the change applies from the next raise.
+                return handlers.ToArray();
             }
             else
             {

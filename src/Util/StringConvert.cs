@@ -45,8 +45,12 @@ namespace Ixtarex.Util
                 IStringConvertible<T> stringConvertible = value as IStringConvertible<T>;
                 if (stringConvertible != null)
                 {
-                    // FromString changes the existing object; value itself is not replaced.
-                    return stringConvertible.FromString(stringValue);
+                    // FromString changes the existing object; a struct is changed in its box, which is
+                    // copied back when parsing succeeds.
+                    bool parsed = stringConvertible.FromString(stringValue);
+                    if (parsed)
+                        value = (T)stringConvertible;
+                    return parsed;
                 }
 
                 TypeConverter tc = TypeDescriptor.GetConverter(valueType);
@@ -68,11 +72,11 @@ namespace Ixtarex.Util
         {
             Type valueType = typeof(T);
 
-            // Primitives and enums use their own ToString, which depends on the current culture
-            // for numbers.
+            // Primitives and enums are written in the invariant culture, as TryParseString reads
+            // them.
             if (valueType.IsPrimitive || valueType.IsEnum)
             {
-                return value.ToString();
+                return Convert.ToString(value, CultureInfo.InvariantCulture);
             }
 
             IStringConvertible<T> stringConvertible = value as IStringConvertible<T>;
@@ -81,7 +85,8 @@ namespace Ixtarex.Util
                 return stringConvertible.ToString();
             }
 
-            TypeConverter tc = TypeDescriptor.GetConverter(value);
+            // A null value takes the converter of its declared type.
+            TypeConverter tc = value == null ? TypeDescriptor.GetConverter(valueType) : TypeDescriptor.GetConverter(value);
             if (tc != null && tc.CanConvertTo(typeof(string)))
             {
                 return (string)tc.ConvertTo(value, typeof(string));

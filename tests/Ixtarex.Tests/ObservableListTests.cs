@@ -148,7 +148,7 @@ namespace Ixtarex.Tests
 			Assert.Throws<InvalidOperationException>(() => list.Insert(0, 8));
 			safe.Dispose();
 			list.Insert(0, 9);
-			Assert.Equal(new[] { 9, 8, 3, 7, 6, 4 }, list);
+			Assert.Equal(new[] { 9, 3, 6, 4 }, list);
 		}
 	}
 }

@@ -73,6 +73,14 @@ namespace Ixtarex.Tests
 			node.RemoveHandler(routedEvent, handler);
 			node.RaiseEvent(routedEvent, new ItemRoutedEventArgs<int>(2));
 			Assert.Equal(new[] { 1 }, items);
+
+			RoutedEventHandler<ItemRoutedEventArgs<int>> once = null;
+			once = (sender, e) => { items.Add(e.Item); node.RemoveHandler(routedEvent, once); };
+			node.AddHandler(routedEvent, once);
+			node.AddHandler(routedEvent, handler);
+			node.RaiseEvent(routedEvent, new ItemRoutedEventArgs<int>(3));
+			node.RaiseEvent(routedEvent, new ItemRoutedEventArgs<int>(4));
+			Assert.Equal(new[] { 1, 3, 3, 4 }, items);
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -31,6 +32,7 @@ namespace Ixtarex.Tests
 			[AllowNull]
 			public int Number;
 			public IDisposable Service { get; set; }
+			public int? Maybe;
 		}
 
 		[Fact]
@@ -42,7 +44,8 @@ namespace Ixtarex.Tests
 			Assert.True(CustomAttributes.IsNullAllowed(type.GetProperty("Name")));
 			Assert.False(CustomAttributes.IsNullAllowed(type.GetField("Required")));
 			Assert.False(CustomAttributes.IsNullAllowed(type.GetField("Number")));
-			Assert.False(CustomAttributes.IsNullAllowed(type.GetProperty("Service")));
+			Assert.True(CustomAttributes.IsNullAllowed(type.GetProperty("Service")));
+			Assert.True(CustomAttributes.IsNullAllowed(type.GetField("Maybe")));
 			Assert.False(CustomAttributes.IsEmptyAllowed(type.GetProperty("Name")));
 			Assert.True(CustomAttributes.IsEmptyAllowed(type.GetField("Required")));
 
@@ -99,6 +102,7 @@ namespace Ixtarex.Tests
 			Assert.True(area.Settable && area.Gettable && area.IsSetPublic && area.IsGetPrivate);
 			Assert.False(area.IsPublic);
 
+			Assert.Equal(typeof(Shape), typeof(Square).GetBaseProperty("Name").DeclaringType);
 			var hidden = typeof(Square).GetBaseProperty("Hidden");
 			Assert.Equal(typeof(Shape), hidden.DeclaringType);
 			Assert.Equal(3, hidden.GetValue(square));
@@ -112,12 +116,38 @@ namespace Ixtarex.Tests
 			Assert.True(typeof(Square).ImplementsInterface(typeof(IShape)));
 			Assert.False(typeof(Square).ImplementsInterface("System.IDisposable"));
 			Assert.True(typeof(MemoryStream).ImplementsInterface("System.IDisposable"));
+			Assert.False(typeof(Square).ImplementsInterface("IShape"));
 			Assert.Equal(new[] { typeof(Square), typeof(Shape), typeof(object) }, typeof(Square).GetInheritance());
 
 			var assemblies = MoreReflection.GetApplicationAssemblies().ToList();
 			Assert.Contains(typeof(UtilTests).Assembly, assemblies);
 			Assert.Contains(typeof(MoreReflection).Assembly, assemblies);
 			Assert.DoesNotContain(typeof(object).Assembly, assemblies);
+		}
+
+		struct Spot
+		{
+			public static int Origin;
+			public static string Label { get; set; }
+			public int X;
+			public int Y { get; set; }
+		}
+
+		[Fact]
+		public void CompiledAccessorsReachStaticAndBoxedMembers()
+		{
+			var origin = new FieldOrPropertyInfo_FieldExpression(typeof(Spot).GetField("Origin"));
+			origin.SetValue(null, 4);
+			Assert.Equal(4, origin.GetValue(null));
+			var label = new FieldOrPropertyInfo_PropertyExpression(typeof(Spot).GetProperty("Label"));
+			label.SetValue(null, "p");
+			Assert.Equal("p", label.GetValue(null));
+
+			object spot = new Spot();
+			new FieldOrPropertyInfo_FieldExpression(typeof(Spot).GetField("X")).SetValue(spot, 5);
+			new FieldOrPropertyInfo_PropertyExpression(typeof(Spot).GetProperty("Y")).SetValue(spot, 6);
+			Assert.Equal(5, ((Spot)spot).X);
+			Assert.Equal(6, ((Spot)spot).Y);
 		}
 
 		[Fact]
@@ -222,6 +252,13 @@ namespace Ixtarex.Tests
 			public override string ToString() { return Degrees + "C"; }
 		}
 
+		struct Meters : IStringConvertible<Meters>
+		{
+			public int Value;
+			public bool FromString(string str) { return int.TryParse(str.TrimEnd('m'), out Value); }
+			public override string ToString() { return Value + "m"; }
+		}
+
 		[Fact]
 		public void StringConvertParsesAndWrites()
 		{
@@ -240,6 +277,9 @@ namespace Ixtarex.Tests
 			Assert.True(StringConvert.TryParseString("21.5C", ref celsius));
 			Assert.Equal(21.5, celsius.Degrees);
 			Assert.False(StringConvert.TryParseString("hot", ref celsius));
+			var meters = new Meters();
+			Assert.True(StringConvert.TryParseString("12m", ref meters));
+			Assert.Equal(12, meters.Value);
 			Guid guid = Guid.Empty;
 			Assert.True(StringConvert.TryParseString("0f8fad5b-d9cb-469f-a165-70867728950e", ref guid));
 			Assert.Equal(new Guid("0f8fad5b-d9cb-469f-a165-70867728950e"), guid);
@@ -249,6 +289,17 @@ namespace Ixtarex.Tests
 			Assert.Equal("42", StringConvert.ToString(42));
 			Assert.Equal("Green", StringConvert.ToString(Color.Green));
 			Assert.Equal("0f8fad5b-d9cb-469f-a165-70867728950e", StringConvert.ToString(guid));
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("") { NumberFormat = { NumberDecimalSeparator = "," } };
+			try
+			{
+				Assert.True(StringConvert.TryParseString(StringConvert.ToString(2.5), ref real));
+				Assert.Equal(2.5, real);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 
 			Assert.True(StringConvert.CanConvertTostring(typeof(int)));
 			Assert.True(StringConvert.CanConvertTostring(typeof(Celsius)));
