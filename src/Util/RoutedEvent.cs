@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace Ixtarex.Util
 {
@@ -83,7 +84,9 @@ namespace Ixtarex.Util
 
             if (nodeHandlers != null)
             {
-                var handlers = nodeHandlers.GetHandlers(this);
+                // A copy, so a handler may add or remove handlers on any store while the event is
+                // raised; the change applies from the next raise.
+                var handlers = nodeHandlers.GetHandlers(this).ToArray();
             
                 // Handlers are cast to this event's argument type; a handler registered with a
                 // different argument type throws here.

@@ -74,9 +74,8 @@ namespace Ixtarex.Util
             Collections.LinkedHashSet<Delegate> handlers;
             if (routedEvents.TryGetValue(routedEvent, out handlers))
             {
-                // Returns a copy, so a handler may add or remove handlers while the event is
-                // raised; the change applies from the next raise.
-                return handlers.ToArray();
+                // Returns the live set; the raise walks a copy of it.
+                return handlers;
             }
             else
             {
