@@ -324,8 +324,6 @@ namespace Ixtarex.Collections
 			return new SafeEnumerator(this);
 		}
 		
-		static IndexedListItemArgs<T> _forceInstance = default(IndexedListItemArgs<T>);
-		
 		class SafeEnumerator : IEnumerator<T>
         {
 			public int index;

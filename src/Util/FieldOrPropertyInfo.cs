@@ -2,14 +2,12 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Linq.Expressions;
-using System.Runtime.InteropServices;
 
 namespace Ixtarex.Util
 {
 	/// <summary>
 	/// Represents either a <see cref="FieldInfo"/> or a <see cref="PropertyInfo"/>.
 	/// </summary>
-	[StructLayout(LayoutKind.Auto)]
 	public abstract class FieldOrPropertyInfo
 	{
 		/// <summary>
