@@ -333,11 +333,11 @@ namespace Ixtarex.Collections
 			{
 				index = -1;			
 				this.list = list;			
-				list.BeforeItemAdded += ListItemAdded;
+				list.BeforeItemAdded += ListBeforeItemAdded;
 				list.ItemRemoved += ListItemRemoved;
 			}
 			
-			void ListItemAdded(IndexedListItemArgs<T> e)
+			void ListBeforeItemAdded(IndexedListItemArgs<T> e)
 			{
 				// An insertion at or before the current position would make the next MoveNext skip
 				// or repeat an item, so it is rejected before the list changes; insertions after the
@@ -361,7 +361,7 @@ namespace Ixtarex.Collections
 
 			public void Dispose()
 			{
-				list.BeforeItemAdded -= ListItemAdded;
+				list.BeforeItemAdded -= ListBeforeItemAdded;
 				list.ItemRemoved -= ListItemRemoved;
 			}
 
