@@ -33,7 +33,7 @@ namespace Ixtarex.Collections
             this.lastLower = default(T);
             this.hasLower = false;
             // A null item turns recording off, so HasLower stays false.
-            this.track = (value == null) ? false : true;
+            this.track = value != null;
         }
 
         public void ClearTrackedItem() {

@@ -34,7 +34,7 @@ namespace Ixtarex.Util {
         private bool ParseHeader(BinaryReader reader) {
             // Dos magic
             var dosMagic = reader.ReadUInt16();
-            if (dosMagic != 0x5A4D) {
+            if (dosMagic != MagicDos) {
                 return false;
             }
 
