@@ -23,6 +23,15 @@ namespace Ixtarex.Util
 			return new FieldOrPropertyInfo_Property(property);
 		}
 		
+		/// <summary>
+		/// Casts the instance parameter of a compiled accessor to the declaring type. A boxed
+		/// struct is unboxed in place, so a set reaches the caller's box.
+		/// </summary>
+		internal static Expression CastInstance(Expression instance, Type declaringType)
+		{
+			return declaringType.IsValueType ? Expression.Unbox(instance, declaringType) : Expression.Convert(instance, declaringType);
+		}
+		
 		
 		
 		#region MemberInfo
@@ -621,9 +630,8 @@ namespace Ixtarex.Util
 			{
 				var instanceExp = Expression.Parameter(typeof(object), "instance");
 				// The instance is cast to the declaring type, so passing an object of the wrong
-				// type throws InvalidCastException. A boxed struct is unboxed in place, so a set
-				// reaches the caller's box.
-				var instanceCast = Field.DeclaringType.IsValueType ? Expression.Unbox(instanceExp, Field.DeclaringType) : Expression.Convert(instanceExp, Field.DeclaringType);
+				// type throws InvalidCastException.
+				var instanceCast = CastInstance(instanceExp, Field.DeclaringType);
 				
 				var valueExp = Expression.Parameter(typeof(object), "value");
 				// Convert to a value-type field unboxes, so passing null throws.
@@ -686,8 +694,7 @@ namespace Ixtarex.Util
 			if(!compiled)
 			{
 				var instanceExp = Expression.Parameter(typeof(object), "instance");
-				// A boxed struct is unboxed in place, so a set reaches the caller's box.
-				var instanceCast = Property.DeclaringType.IsValueType ? Expression.Unbox(instanceExp, Property.DeclaringType) : Expression.Convert(instanceExp, Property.DeclaringType);
+				var instanceCast = CastInstance(instanceExp, Property.DeclaringType);
 				
 				var valueExp = Expression.Parameter(typeof(object), "value");
 				var valueCast = Expression.Convert(valueExp, Property.PropertyType);
